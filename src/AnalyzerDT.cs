@@ -737,7 +737,7 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetTotalPowerSpan {0}", channel_ext));
+				SendCall(String.Format("GetTHD {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
 				tot_har_dist = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
 			}
@@ -997,7 +997,7 @@ namespace SPAxnCOMwrapDT
 			if (analyzer != null) analyzer.GetTimeSeriesFromFileSegmentSample(channel, startSample, stopSample, ref array1, ref array2);
 			else if (sender != null)
 			{
-				SendCall(String.Format("GetTimeSeriesFromFile {0},{1},{2}", channel, startSample, stopSample));
+				SendCall(String.Format("GetTimeSeriesFromFileSegmentSample {0},{1},{2}", channel, startSample, stopSample));
 				array1 = ReceiveArrayOfFloat();
 				array2 = ReceiveArrayOfFloat();
 			}
@@ -1188,7 +1188,7 @@ namespace SPAxnCOMwrapDT
 			if (analyzer != null) analyzer.GetPhaseInSpan(channel, startHz, stopHz, ref array1, ref array2);
 			else if (sender != null)
 			{
-				SendCall(String.Format("GetPhase {0},{1},{2}", channel, startHz, stopHz));
+				SendCall(String.Format("GetPhaseInSpan {0},{1},{2}", channel, startHz, stopHz));
 				array1 = ReceiveArrayOfFloat();
 				array2 = ReceiveArrayOfFloat();
 			}
@@ -1208,7 +1208,7 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetLegValues {0}", channel));
+				SendCall(String.Format("GetLeqValues {0}", channel));
 				int nRead = sender.Receive(buffer);
 				string legs = Encoding.ASCII.GetString(buffer, 0, nRead);
 
