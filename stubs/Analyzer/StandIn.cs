@@ -542,8 +542,10 @@ namespace SpectraPLUS_DTAutomationLib
 		{
 			Bins s = Spectrum(channel_ext);
 			int[] bins = All(s.Amplitudes).Where(k => k > 0).ToArray();
-			int f1 = Math.Min(Nth(s.Amplitudes, bins, 1), Nth(s.Amplitudes, bins, 2));
-			int f2 = Math.Max(Nth(s.Amplitudes, bins, 1), Nth(s.Amplitudes, bins, 2));
+			int largest = Nth(s.Amplitudes, bins, 1);
+			int second = Nth(s.Amplitudes, bins, 2);
+			int f1 = Math.Min(largest, second);
+			int f2 = Math.Max(largest, second);
 			double products = Power(s.Amplitudes[f2 - f1]) + (f1 + f2 < s.Amplitudes.Length ? Power(s.Amplitudes[f1 + f2]) : 0);
 			imd = (float)(100 * Math.Sqrt(products) / Math.Sqrt(Power(s.Amplitudes[f1]) + Power(s.Amplitudes[f2])));
 		}
