@@ -122,7 +122,13 @@ namespace SpectraPLUS_DTAutomationLib
 		// The bins within [startHz, stopHz]
 		private int[] Span(float[] frequencies, float startHz, float stopHz)
 		{
-			return Enumerable.Range(0, frequencies.Length).Where(k => frequencies[k] >= startHz && frequencies[k] <= stopHz).ToArray();
+			return All(frequencies).Where(k => frequencies[k] >= startHz && frequencies[k] <= stopHz).ToArray();
+		}
+
+		// The values of the given bins
+		private float[] Pick(float[] values, int[] bins)
+		{
+			return bins.Select(k => values[k]).ToArray();
 		}
 
 		private int[] All(float[] values)
@@ -662,8 +668,8 @@ namespace SpectraPLUS_DTAutomationLib
 		{
 			Bins s = Spectrum(channel_ext);
 			int[] bins = Span(s.Frequencies, startHz, stopHz);
-			psaFrequencies = bins.Select(k => s.Frequencies[k]).ToArray();
-			psaData = bins.Select(k => s.Amplitudes[k]).ToArray();
+			psaFrequencies = Pick(s.Frequencies, bins);
+			psaData = Pick(s.Amplitudes, bins);
 		}
 
 		public void GetPeakHoldSpectrumValue(int channel_ext, float freqHz, out float value)
@@ -684,8 +690,8 @@ namespace SpectraPLUS_DTAutomationLib
 			Channel c = Get(channel_ext);
 			float[] frequencies = Frequencies(c, c.PeakHold.Length);
 			int[] bins = Span(frequencies, startHz, stopHz);
-			psaFrequencies = bins.Select(k => frequencies[k]).ToArray();
-			psaData = bins.Select(k => c.PeakHold[k]).ToArray();
+			psaFrequencies = Pick(frequencies, bins);
+			psaData = Pick(c.PeakHold, bins);
 		}
 
 		public void GetPhaseValue(int channel_ext, float freqHz, out float value)
@@ -705,8 +711,8 @@ namespace SpectraPLUS_DTAutomationLib
 		{
 			Bins s = Spectrum(channel);
 			int[] bins = Span(s.Frequencies, startHz, stopHz);
-			psaFrequencies = bins.Select(k => s.Frequencies[k]).ToArray();
-			psaData = bins.Select(k => s.Phases[k]).ToArray();
+			psaFrequencies = Pick(s.Frequencies, bins);
+			psaData = Pick(s.Phases, bins);
 		}
 
 		public void GetLeqValues(int channel, out float LeqT, out float Leq, out float Lsel, out float Lpk, out float Lmax, out float Lmin, out float L10, out float L50, out float L90)
@@ -924,9 +930,9 @@ namespace SpectraPLUS_DTAutomationLib
 		{
 			Bins s = Spectrum(channel_ext);
 			int[] bins = Span(s.Frequencies, startHz, stopHz);
-			psaFrequencies = bins.Select(k => s.Frequencies[k]).ToArray();
-			psaDataR = bins.Select(k => s.Real[k]).ToArray();
-			psaDataI = bins.Select(k => s.Imaginary[k]).ToArray();
+			psaFrequencies = Pick(s.Frequencies, bins);
+			psaDataR = Pick(s.Real, bins);
+			psaDataI = Pick(s.Imaginary, bins);
 		}
 
 		// A percentage of full scale
