@@ -15,7 +15,7 @@ namespace Example
 		{
 			Type type = typeof(AnalyzerDT);
 			using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(String.Format("CLSID\\{0}\\InprocServer32", type.GUID.ToString("B").ToUpper())))
-				key.SetValue("CodeBase", type.Assembly.Location);
+				key.SetValue("CodeBase", type.Assembly.CodeBase);
 			IAnalyzerDT analyzer = new AnalyzerDT();
 
 			// A line a call: "Name arg, arg, ..."; blank lines and lines starting with ' are skipped

@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
+using System.Globalization;
 using System.Dynamic;
 using System.IO;
 using Microsoft.Win32;
@@ -72,7 +73,7 @@ namespace SPAxnCOMwrapDT
 				{
 					// replacement for: new SpectraPLUS_DTAutomationLib.SpectraPLUS_DTClass()
 					// It just redirects to use the desired CLSID for SpectraPLUS_DT:
-					analyzer = (SpectraPLUS_DTAutomationLib.SpectraPLUS_DTClass)
+					analyzer = (SpectraPLUS_DTAutomationLib.ISpectraPLUS_DT)
 					Activator.CreateInstance(
 					System.Type.GetTypeFromCLSID(new Guid("E361B520-0C66-4D6C-8530-D576089E09D6")));
 					if (logger != null) logger.Info("Created SpectraPLUS_DTClass object");
@@ -90,6 +91,7 @@ namespace SPAxnCOMwrapDT
 			{
 				// so create a wrapper RPC version...
 				// open socket to communicate with "SPAxnCOMservDT.exe" server that is a wrapper around SpectraPLUS_DT
+				Process hostProcess = null;
 				try
 				{
 					// Scans ports 11000 to 11099 for one with no active TCP listener. The chosen
@@ -104,11 +106,10 @@ namespace SPAxnCOMwrapDT
 					// get location of dll to build the program
 					RegistryKey regKey = Registry.ClassesRoot.OpenSubKey("CLSID\\{17C32AD1-604B-451A-8904-073B245358F7}\\InprocServer32");
 					// The server exe is expected in the same folder as this DLL, and that folder
-					// is found through this class's own COM registration.
-					string progLocation = (string)regKey.GetValue("CodeBase");
+					// is found through this class's own COM registration, whose CodeBase is a file URI.
+					string progLocation = new Uri((string)regKey.GetValue("CodeBase")).LocalPath;
 					if (logger != null) logger.Error(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(progLocation), "SPAxnCOMservDT.exe"), "");
 					// start local process to host  SPAxnCOMservDT server
-					Process hostProcess;
 					hostProcess = Process.Start(
 						System.IO.Path.Combine(System.IO.Path.GetDirectoryName(progLocation), "SPAxnCOMservDT.exe"),
 						String.Format("{0}", port));
@@ -170,7 +171,9 @@ namespace SPAxnCOMwrapDT
 				catch (Exception e)
 				{
 					// A null sender turns every later call into a no-op, and getters return their
-					// zero default values.
+					// zero default values. The socket and the server started for it are let go.
+					if (sender != null) sender.Close();
+					if (hostProcess != null && !hostProcess.HasExited) hostProcess.Kill();
 					sender = null;
 					if (logger != null) logger.Error(e.Message ?? "", e.StackTrace);
 				}
@@ -357,7 +360,7 @@ namespace SPAxnCOMwrapDT
 		public void FileGoToTime(int channel, float seconds)
 		{
 			if (analyzer != null) analyzer.FileGoToTime(channel, seconds);
-			else if (sender != null) SendCall(String.Format("FileGoToTime {0},{1}", channel, seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FileGoToTime {0},{1}", channel, seconds));
 		}
 
 		public void FileGoToSample(int channel, uint sample)
@@ -370,7 +373,7 @@ namespace SPAxnCOMwrapDT
 		public void FilePlaySegmentTime(int channel, float start_seconds, float stop_seconds)
 		{
 			if (analyzer != null) analyzer.FilePlaySegmentTime(channel, start_seconds, stop_seconds);
-			else if (sender != null) SendCall(String.Format("FilePlaySegmentTime {0},{1},{2}", channel, start_seconds, stop_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FilePlaySegmentTime {0},{1},{2}", channel, start_seconds, stop_seconds));
 		}
 
 		public void FilePlaySegmentSample(int channel, uint start_sample, uint stop_sample)
@@ -386,7 +389,7 @@ namespace SPAxnCOMwrapDT
 		public void FileFilterSegmentTime(int channel, float start_seconds, float stop_seconds)
 		{
 			if (analyzer != null) analyzer.FileFilterSegmentTime(channel, start_seconds, stop_seconds);
-			else if (sender != null) SendCall(String.Format("FileFilterSegmentTime {0},{1},{2}", channel, start_seconds, stop_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FileFilterSegmentTime {0},{1},{2}", channel, start_seconds, stop_seconds));
 		}
 
 		public void FileFilterSegmentSample(int channel, uint start_sample, uint stop_sample)
@@ -401,7 +404,7 @@ namespace SPAxnCOMwrapDT
 		public void FileProcessSegmentTime(int channel, float start_seconds, float stop_seconds)
 		{
 			if (analyzer != null) analyzer.FileProcessSegmentTime(channel, start_seconds, stop_seconds);
-			else if (sender != null) SendCall(String.Format("FileProcessSegmentTime {0},{1},{2}", channel, start_seconds, stop_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FileProcessSegmentTime {0},{1},{2}", channel, start_seconds, stop_seconds));
 		}
 
 		public void FileProcessSegmentSample(int channel, uint start_sample, uint stop_sample)
@@ -462,7 +465,7 @@ namespace SPAxnCOMwrapDT
 		public void SetMarkerFreq(int channel, int marker, float freqHz)
 		{
 			if (analyzer != null) analyzer.SetMarkerFreq(channel, marker, freqHz);
-			else if (sender != null) SendCall(String.Format("SetMarkerFreq {0},{1},{2}", channel, marker, freqHz));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetMarkerFreq {0},{1},{2}", channel, marker, freqHz));
 		}
 
 		public void RunGenerator()
@@ -486,7 +489,7 @@ namespace SPAxnCOMwrapDT
 		public void SetGeneratorLevel(int channel_sig, float volts)
 		{
 			if (analyzer != null) analyzer.SetGeneratorLevel(channel_sig, volts);
-			else if (sender != null) SendCall(String.Format("SetGeneratorLevel {0},{1}", channel_sig, volts));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetGeneratorLevel {0},{1}", channel_sig, volts));
 		}
 
 		public void LoadConfig(string cfg_filename)
@@ -528,7 +531,7 @@ namespace SPAxnCOMwrapDT
 		public void CalibrateToExternalSource(int channel, float source_level)
 		{
 			if (analyzer != null) analyzer.CalibrateToExternalSource(channel, source_level);
-			else if (sender != null) SendCall(String.Format("CalibrateToExternalSource {0},{1}", channel, source_level));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "CalibrateToExternalSource {0},{1}", channel, source_level));
 		}
 
 		public void GetCurrentFileTime(int channel, out float seconds)
@@ -540,9 +543,9 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetCurrentFileTime {0}", channel));
 				int nRead = sender.Receive(buffer);
-				// Parsed with the current culture. The server runs on the same machine, so it
-				// formats numbers with the same culture.
-				sec = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				// Numbers go both ways in the invariant culture, so a decimal comma never meets
+				// the comma that separates arguments and values.
+				sec = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			seconds = sec;
 		}
@@ -556,7 +559,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetTotalFileTime {0}", channel));
 				int nRead = sender.Receive(buffer);
-				sec = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				sec = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			seconds = sec;
 		}
@@ -627,7 +630,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakFrequency {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			freq = f;
 		}
@@ -641,7 +644,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakFrequencyNth {0},{1}", channel_ext, peak_number));
 				int nRead = sender.Receive(buffer);
-				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			freq = f;
 		}
@@ -653,9 +656,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetPeakFrequencyNthSpan {0},{1},{2},{3}", channel_ext, peak_number, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetPeakFrequencyNthSpan {0},{1},{2},{3}", channel_ext, peak_number, startHz, stopHz));
 				int nRead = sender.Receive(buffer);
-				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			freq = f;
 		}
@@ -669,7 +672,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakAmplitude {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				amp = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				amp = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			amplitude = amp;
 		}
@@ -683,7 +686,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakAmplitudeNth {0},{1}", channel_ext, peak_number));
 				int nRead = sender.Receive(buffer);
-				amp = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				amp = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			amplitude = amp;
 		}
@@ -695,9 +698,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetPeakAmplitudeNthSpan {0},{1},{2},{3}", channel_ext, peak_number, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetPeakAmplitudeNthSpan {0},{1},{2},{3}", channel_ext, peak_number, startHz, stopHz));
 				int nRead = sender.Receive(buffer);
-				amp = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				amp = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			amplitude = amp;
 		}
@@ -711,7 +714,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetTotalPower {0},{1}", channel_ext, weighting));
 				int nRead = sender.Receive(buffer);
-				pow = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				pow = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			power = pow;
 		}
@@ -723,9 +726,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetTotalPowerSpan {0},{1},{2},{3}", channel_ext, weighting, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetTotalPowerSpan {0},{1},{2},{3}", channel_ext, weighting, startHz, stopHz));
 				int nRead = sender.Receive(buffer);
-				pow = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				pow = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			power = pow;
 		}
@@ -739,7 +742,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetTHD {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				tot_har_dist = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				tot_har_dist = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			thd = tot_har_dist;
 		}
@@ -751,9 +754,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetTHDSpan {0},{1},{2}", channel_ext, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetTHDSpan {0},{1},{2}", channel_ext, startHz, stopHz));
 				int nRead = sender.Receive(buffer);
-				tot_har_dist = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				tot_har_dist = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			thd = tot_har_dist;
 		}
@@ -767,7 +770,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetTHD_N {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				tot_har_distN = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				tot_har_distN = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			thd_n = tot_har_distN;
 		}
@@ -779,9 +782,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetTHD_NSpan {0},{1},{2}", channel_ext, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetTHD_NSpan {0},{1},{2}", channel_ext, startHz, stopHz));
 				int nRead = sender.Receive(buffer);
-				tot_har_distN = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				tot_har_distN = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			thd_n = tot_har_distN;
 		}
@@ -795,7 +798,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetIMD {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				imdval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				imdval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			imd = imdval;
 		}
@@ -809,7 +812,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetSNR {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				snrval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				snrval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			snr = snrval;
 		}
@@ -821,9 +824,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetSNRSpan {0},{1},{2}", channel_ext, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetSNRSpan {0},{1},{2}", channel_ext, startHz, stopHz));
 				int nRead = sender.Receive(buffer);
-				snrval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				snrval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			snr = snrval;
 		}
@@ -837,7 +840,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetSINAD {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				sinadval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				sinadval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			sinad = sinadval;
 		}
@@ -849,9 +852,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetSINADSpan {0},{1},{2}", channel_ext, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetSINADSpan {0},{1},{2}", channel_ext, startHz, stopHz));
 				int nRead = sender.Receive(buffer);
-				sinadval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				sinadval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			sinad = sinadval;
 		}
@@ -865,7 +868,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetMarkerFrequency {0},{1}", channel_ext, marker));
 				int nRead = sender.Receive(buffer);
-				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			freq = f;
 		}
@@ -879,7 +882,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetMarkerAmplitude {0},{1}", channel_ext, marker));
 				int nRead = sender.Receive(buffer);
-				amp = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				amp = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			amplitude = amp;
 		}
@@ -891,7 +894,7 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("ConvertTimeToSample {0},{1}", channel, time_seconds));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "ConvertTimeToSample {0},{1}", channel, time_seconds));
 				int nRead = sender.Receive(buffer);
 				samp = uint.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
 			}
@@ -907,7 +910,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("ConvertSampleToTime {0},{1}", channel, sample));
 				int nRead = sender.Receive(buffer);
-				sec = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				sec = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			time_seconds = sec;
 		}
@@ -919,9 +922,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetTimeSeriesValueFromTime {0},{1}", channel, time_seconds));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetTimeSeriesValueFromTime {0},{1}", channel, time_seconds));
 				int nRead = sender.Receive(buffer);
-				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			value = datum;
 		}
@@ -935,7 +938,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetTimeSeriesValueFromSample {0},{1}", channel, sample));
 				int nRead = sender.Receive(buffer);
-				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			value = datum;
 		}
@@ -949,7 +952,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetMaxTimeSeriesValueInSegment {0},{1},{2}", channel, startSample, stopSample));
 				int nRead = sender.Receive(buffer);
-				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			value = datum;
 		}
@@ -963,7 +966,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetMinTimeSeriesValueInSegment {0},{1},{2}", channel, startSample, stopSample));
 				int nRead = sender.Receive(buffer);
-				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			value = datum;
 		}
@@ -1014,7 +1017,7 @@ namespace SPAxnCOMwrapDT
 			if (analyzer != null) analyzer.GetTimeSeriesFromFileSegmentTime(channel, startSecs, stopSecs, ref array1, ref array2);
 			else if (sender != null)
 			{
-				SendCall(String.Format("GetTimeSeriesFromFileSegmentTime {0},{1},{2}", channel, startSecs, stopSecs));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetTimeSeriesFromFileSegmentTime {0},{1},{2}", channel, startSecs, stopSecs));
 				array1 = ReceiveArrayOfFloat();
 				array2 = ReceiveArrayOfFloat();
 			}
@@ -1034,7 +1037,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetSpectrumMinFrequency {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			freq = f;
 		}
@@ -1048,7 +1051,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetSpectrumMaxFrequency {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			freq = f;
 		}
@@ -1060,9 +1063,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetSpectrumValue {0},{1}", channel_ext, freqHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetSpectrumValue {0},{1}", channel_ext, freqHz));
 				int nRead = sender.Receive(buffer);
-				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			value = datum;
 		}
@@ -1091,7 +1094,7 @@ namespace SPAxnCOMwrapDT
 			if (analyzer != null) analyzer.GetSpectrumInSpan(channel_ext, startHz, stopHz, ref array1, ref array2);
 			else if (sender != null)
 			{
-				SendCall(String.Format("GetSpectrumInSpan {0},{1},{2}", channel_ext, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetSpectrumInSpan {0},{1},{2}", channel_ext, startHz, stopHz));
 				array1 = ReceiveArrayOfFloat();
 				array2 = ReceiveArrayOfFloat();
 			}
@@ -1108,9 +1111,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetPeakHoldSpectrumValue {0},{1}", channel_ext, freqHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetPeakHoldSpectrumValue {0},{1}", channel_ext, freqHz));
 				int nRead = sender.Receive(buffer);
-				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			value = datum;
 		}
@@ -1139,7 +1142,7 @@ namespace SPAxnCOMwrapDT
 			if (analyzer != null) analyzer.GetPeakHoldSpectrumInSpan(channel_ext, startHz, stopHz, ref array1, ref array2);
 			else if (sender != null)
 			{
-				SendCall(String.Format("GetPeakHoldSpectrumInSpan {0},{1},{2}", channel_ext, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetPeakHoldSpectrumInSpan {0},{1},{2}", channel_ext, startHz, stopHz));
 				array1 = ReceiveArrayOfFloat();
 				array2 = ReceiveArrayOfFloat();
 			}
@@ -1157,9 +1160,9 @@ namespace SPAxnCOMwrapDT
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
-				SendCall(String.Format("GetPhaseValue {0},{1}", channel_ext, freqHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetPhaseValue {0},{1}", channel_ext, freqHz));
 				int nRead = sender.Receive(buffer);
-				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			value = datum;
 		}
@@ -1188,7 +1191,7 @@ namespace SPAxnCOMwrapDT
 			if (analyzer != null) analyzer.GetPhaseInSpan(channel, startHz, stopHz, ref array1, ref array2);
 			else if (sender != null)
 			{
-				SendCall(String.Format("GetPhaseInSpan {0},{1},{2}", channel, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetPhaseInSpan {0},{1},{2}", channel, startHz, stopHz));
 				array1 = ReceiveArrayOfFloat();
 				array2 = ReceiveArrayOfFloat();
 			}
@@ -1216,15 +1219,15 @@ namespace SPAxnCOMwrapDT
 				// out parameters: LeqT, Leq, Lsel, Lpk, Lmax, Lmin, L10, L50, L90. The values
 				// themselves must not contain commas.
 				string[] values = legs.Split(',');
-				LeqT = float.Parse(values[0]);
-				Leq = float.Parse(values[1]);
-				Lsel = float.Parse(values[2]);
-				Lpk = float.Parse(values[3]);
-				Lmax = float.Parse(values[4]);
-				Lmin = float.Parse(values[5]);
-				L10 = float.Parse(values[6]);
-				L50 = float.Parse(values[7]);
-				L90 = float.Parse(values[8]);
+				LeqT = float.Parse(values[0], CultureInfo.InvariantCulture);
+				Leq = float.Parse(values[1], CultureInfo.InvariantCulture);
+				Lsel = float.Parse(values[2], CultureInfo.InvariantCulture);
+				Lpk = float.Parse(values[3], CultureInfo.InvariantCulture);
+				Lmax = float.Parse(values[4], CultureInfo.InvariantCulture);
+				Lmin = float.Parse(values[5], CultureInfo.InvariantCulture);
+				L10 = float.Parse(values[6], CultureInfo.InvariantCulture);
+				L50 = float.Parse(values[7], CultureInfo.InvariantCulture);
+				L90 = float.Parse(values[8], CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -1338,25 +1341,25 @@ namespace SPAxnCOMwrapDT
 		public void SetSpectrumPlotFrequencySpan(int channel_ext, float freq_start, float freq_stop)
 		{
 			if (analyzer != null) analyzer.SetSpectrumPlotFrequencySpan(channel_ext, freq_start, freq_stop);
-			else if (sender != null) SendCall(String.Format("SetSpectrumPlotFrequencySpan {0},{1},{2}", channel_ext, freq_start, freq_stop));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetSpectrumPlotFrequencySpan {0},{1},{2}", channel_ext, freq_start, freq_stop));
 		}
 
 		public void SetSpectrumPlotTop(int channel_ext, float plot_top)
 		{
 			if (analyzer != null) analyzer.SetSpectrumPlotTop(channel_ext, plot_top);
-			else if (sender != null) SendCall(String.Format("SetSpectrumPlotTop {0},{1}", channel_ext, plot_top));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetSpectrumPlotTop {0},{1}", channel_ext, plot_top));
 		}
 
 		public void SetSpectrumPlotRange(int channel_ext, float plot_range) // set amplitude display range
 		{
 			if (analyzer != null) analyzer.SetSpectrumPlotRange(channel_ext, plot_range);
-			else if (sender != null) SendCall(String.Format("SetSpectrumPlotRange {0},{1}", channel_ext, plot_range));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetSpectrumPlotRange {0},{1}", channel_ext, plot_range));
 		}
 
 		public void SetSpectrumPlotGraphType(int channel_ext, float graph_type)
 		{
 			if (analyzer != null) analyzer.SetSpectrumPlotGraphType(channel_ext, graph_type);
-			else if (sender != null) SendCall(String.Format("SetSpectrumPlotGraphType {0},{1}", channel_ext, graph_type));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetSpectrumPlotGraphType {0},{1}", channel_ext, graph_type));
 		}
 
 		public void Trigger()
@@ -1437,14 +1440,14 @@ namespace SPAxnCOMwrapDT
 			// The four arguments are sent in the same order as the COM call: run mode, FFT limit,
 			// time limit in seconds, start delay in seconds.
 			if (analyzer != null) analyzer.SetRunControl(run_mode, fft_limit, time_limit_secs, start_delay_secs);
-			else if (sender != null) SendCall(String.Format("SetRunControl {0},{1},{2},{3}", run_mode, fft_limit, time_limit_secs, start_delay_secs));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetRunControl {0},{1},{2},{3}", run_mode, fft_limit, time_limit_secs, start_delay_secs));
 		}
 
 		// segment editing commands
 		public void FileCutTime(int channel, float start_seconds, float stop_seconds)
 		{
 			if (analyzer != null) analyzer.FileCutTime(channel, start_seconds, stop_seconds);
-			else if (sender != null) SendCall(String.Format("FileCutTime {0},{1},{2}", channel, start_seconds, stop_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FileCutTime {0},{1},{2}", channel, start_seconds, stop_seconds));
 		}
 
 		public void FileCutSamples(int channel, int start_sample, int stop_sample)
@@ -1456,7 +1459,7 @@ namespace SPAxnCOMwrapDT
 		public void FileCopyTime(int channel, float start_seconds, float stop_seconds)
 		{
 			if (analyzer != null) analyzer.FileCopyTime(channel, start_seconds, stop_seconds);
-			else if (sender != null) SendCall(String.Format("FileCopyTime {0},{1},{2}", channel, start_seconds, stop_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FileCopyTime {0},{1},{2}", channel, start_seconds, stop_seconds));
 		}
 
 		public void FileCopySamples(int channel, int start_sample, int stop_sample)
@@ -1468,7 +1471,7 @@ namespace SPAxnCOMwrapDT
 		public void FilePasteTime(int channel, float paste_position_seconds)
 		{
 			if (analyzer != null) analyzer.FilePasteTime(channel, paste_position_seconds);
-			else if (sender != null) SendCall(String.Format("FilePasteTime {0},{1}", channel, paste_position_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FilePasteTime {0},{1}", channel, paste_position_seconds));
 		}
 
 		public void FilePasteSamples(int channel, int paste_position_sample)
@@ -1480,7 +1483,7 @@ namespace SPAxnCOMwrapDT
 		public void FileMuteTime(int channel, float start_seconds, float stop_seconds)
 		{
 			if (analyzer != null) analyzer.FileMuteTime(channel, start_seconds, stop_seconds);
-			else if (sender != null) SendCall(String.Format("FileMuteTime {0},{1},{2}", channel, start_seconds, stop_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FileMuteTime {0},{1},{2}", channel, start_seconds, stop_seconds));
 		}
 
 		public void FileMuteSamples(int channel, int start_sample, int stop_sample)
@@ -1492,7 +1495,7 @@ namespace SPAxnCOMwrapDT
 		public void SetGeneratorFreq(int channel_sig, float freqHz)
 		{
 			if (analyzer != null) analyzer.SetGeneratorFreq(channel_sig, freqHz);
-			else if (sender != null) SendCall(String.Format("SetGeneratorFreq {0},{1}", channel_sig, freqHz));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetGeneratorFreq {0},{1}", channel_sig, freqHz));
 		}
 
 		/*
@@ -1533,7 +1536,7 @@ namespace SPAxnCOMwrapDT
 			if (analyzer != null) analyzer.GetComplexSpectrumInSpan(channel_ext, startHz, stopHz, ref array1, ref array2, ref array3);
 			else if (sender != null)
 			{
-				SendCall(String.Format("GetComplexSpectrumInSpan {0},{1},{2}", channel_ext, startHz, stopHz));
+				SendCall(String.Format(CultureInfo.InvariantCulture, "GetComplexSpectrumInSpan {0},{1},{2}", channel_ext, startHz, stopHz));
 				array1 = ReceiveArrayOfFloat();
 				array2 = ReceiveArrayOfFloat();
 				array3 = ReceiveArrayOfFloat();
@@ -1550,7 +1553,7 @@ namespace SPAxnCOMwrapDT
 		public void SetTriggerThreshold(float threshold_pct)
 		{
 			if (analyzer != null) analyzer.SetTriggerThreshold(threshold_pct);
-			else if (sender != null) SendCall(String.Format("SetTriggerThreshold {0}", threshold_pct));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetTriggerThreshold {0}", threshold_pct));
 		}
 
 		// HARDCOPY
@@ -1617,20 +1620,20 @@ namespace SPAxnCOMwrapDT
 		public void FileBuildSpectrogramPlot(int channel, float start_seconds, float stop_seconds)
 		{
 			if (analyzer != null) analyzer.FileBuildSpectrogramPlot(channel, start_seconds, stop_seconds);
-			else if (sender != null) SendCall(String.Format("FileBuildSpectrogramPlot {0},{1},{2}", channel, start_seconds, stop_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FileBuildSpectrogramPlot {0},{1},{2}", channel, start_seconds, stop_seconds));
 		}
 
 		public void FileBuildSurfacePlot(int channel, float start_seconds, float stop_seconds)
 		{
 			if (analyzer != null) analyzer.FileBuildSurfacePlot(channel, start_seconds, stop_seconds);
-			else if (sender != null) SendCall(String.Format("FileBuildSurfacePlot {0},{1},{2}", channel, start_seconds, stop_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "FileBuildSurfacePlot {0},{1},{2}", channel, start_seconds, stop_seconds));
 		}
 
 		// 'Time Series' display of graphical information
 		public void SetTimeSeriesPlotTimeSpan(int channel, float start_seconds, float stop_seconds)
 		{
 			if (analyzer != null) analyzer.SetTimeSeriesPlotTimeSpan(channel, start_seconds, stop_seconds);
-			else if (sender != null) SendCall(String.Format("SetTimeSeriesPlotTimeSpan {0},{1},{2}", channel, start_seconds, stop_seconds));
+			else if (sender != null) SendCall(String.Format(CultureInfo.InvariantCulture, "SetTimeSeriesPlotTimeSpan {0},{1},{2}", channel, start_seconds, stop_seconds));
 		}
 
 		// printing commands
@@ -1724,7 +1727,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetMaxValueInTriggerSeries {0}", channel));
 				int nRead = sender.Receive(buffer);
-				L08Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				L08Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			value = L08Val;
 		}
@@ -1738,7 +1741,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetMinValueInTriggerSeries {0}", channel));
 				int nRead = sender.Receive(buffer);
-				L05Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				L05Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			value = L05Val;
 		}
@@ -1770,7 +1773,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakHoldFrequency {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				L25Freq = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				L25Freq = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			freq = L25Freq;
 		}
@@ -1784,7 +1787,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakHoldAmplitude {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				L25Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				L25Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			amplitude = L25Val;
 		}
@@ -1798,7 +1801,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakHoldTotalPower {0},{1}", channel_ext, weighting));
 				int nRead = sender.Receive(buffer);
-				L25Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				L25Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			power = L25Val;
 		}
@@ -1815,7 +1818,7 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetCSEL {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				L24Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead));
+				L24Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
 			csel = L24Val;
 		}

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using NAudio.Wave;
 using SPAxnCOMwrapDT;
@@ -18,12 +20,12 @@ namespace SPAxnCOMwrapDT.Tests
 		private static readonly string Key = String.Format("CLSID\\{0}\\InprocServer32", typeof(AnalyzerDT).GUID.ToString("B").ToUpper());
 		private readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 
-		// Registers the class as `regasm /codebase` would, then creates and initialises it. The
-		// CodeBase is where the DLL was built, beside the server, not xunit's shadow copy.
+		// Registers the class as `regasm /codebase` would, a file URI, then creates and initialises
+		// it. The CodeBase is where the DLL was built, beside the server, not xunit's shadow copy.
 		private static AnalyzerDT Start()
 		{
 			using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(Key))
-				key.SetValue("CodeBase", new Uri(typeof(AnalyzerDT).Assembly.CodeBase).LocalPath);
+				key.SetValue("CodeBase", typeof(AnalyzerDT).Assembly.CodeBase);
 			AnalyzerDT analyzer = new AnalyzerDT();
 			analyzer.Init();
 			return analyzer;
@@ -99,6 +101,20 @@ namespace SPAxnCOMwrapDT.Tests
 			Assert.Equal(8000u, samples);
 			Assert.Equal(2000u, sample);
 			Assert.Equal(0.5f, seconds);
+
+			// a caller whose culture writes a decimal comma
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				analyzer.FilePlaySegmentTime(1, 0.75f, 0.875f);
+				analyzer.GetCurrentFileTime(1, out seconds);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+			Assert.Equal(0.75f, seconds);
 		}
 
 		[Fact]

@@ -3,6 +3,7 @@
 // It passes each call on to the analyzer stand-in of stubs/Analyzer.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -77,7 +78,8 @@ namespace SPAxnCOMservDT
 		}
 
 		// Calls the stand-in's method of that name and returns the reply: each array output as a
-		// 4-byte byte count and the raw floats, then the other outputs as text joined by ','
+		// 4-byte byte count and the raw floats, then the other outputs as text joined by ',', numbers
+		// in the invariant culture as AnalyzerDT sends and reads them
 		private static byte[] Call(ISpectraPLUS_DT analyzer, string name, string argText)
 		{
 			MethodInfo method = typeof(ISpectraPLUS_DT).GetMethod(name);
@@ -95,7 +97,7 @@ namespace SPAxnCOMservDT
 				float[] array = values[i] as float[];
 				if (array == null)
 				{
-					texts.Add(Convert.ToString(values[i]));
+					texts.Add(Convert.ToString(values[i], CultureInfo.InvariantCulture));
 					continue;
 				}
 				byte[] bytes = new byte[array.Length * 4];
@@ -123,7 +125,7 @@ namespace SPAxnCOMservDT
 			{
 				Type type = parameters[i].ParameterType;
 				if (!type.IsByRef)
-					values[i] = Convert.ChangeType(parts[next++], type);
+					values[i] = Convert.ChangeType(parts[next++], type, CultureInfo.InvariantCulture);
 				else if (type.GetElementType() == typeof(Array))
 					values[i] = new float[0];
 				else if (type.GetElementType() == typeof(string))
