@@ -1213,12 +1213,12 @@ namespace SPAxnCOMwrapDT
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetLeqValues {0}", channel));
 				int nRead = sender.Receive(buffer);
-				string legs = Encoding.ASCII.GetString(buffer, 0, nRead);
+				string leqs = Encoding.ASCII.GetString(buffer, 0, nRead);
 
 				// The reply is one comma-separated line of nine values in the same order as the
 				// out parameters: LeqT, Leq, Lsel, Lpk, Lmax, Lmin, L10, L50, L90. The values
 				// themselves must not contain commas.
-				string[] values = legs.Split(',');
+				string[] values = leqs.Split(',');
 				LeqT = float.Parse(values[0], CultureInfo.InvariantCulture);
 				Leq = float.Parse(values[1], CultureInfo.InvariantCulture);
 				Lsel = float.Parse(values[2], CultureInfo.InvariantCulture);
@@ -1720,30 +1720,30 @@ namespace SPAxnCOMwrapDT
 
 		public void GetMaxValueInTriggerSeries(int channel, out float value)
 		{
-			float L08Val = 0;
-			if (analyzer != null) analyzer.GetMaxValueInTriggerSeries(channel, out L08Val);
+			float datum = 0;
+			if (analyzer != null) analyzer.GetMaxValueInTriggerSeries(channel, out datum);
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetMaxValueInTriggerSeries {0}", channel));
 				int nRead = sender.Receive(buffer);
-				L08Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
+				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
-			value = L08Val;
+			value = datum;
 		}
 
 		public void GetMinValueInTriggerSeries(int channel, out float value)
 		{
-			float L05Val = 0;
-			if (analyzer != null) analyzer.GetMinValueInTriggerSeries(channel, out L05Val);
+			float datum = 0;
+			if (analyzer != null) analyzer.GetMinValueInTriggerSeries(channel, out datum);
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetMinValueInTriggerSeries {0}", channel));
 				int nRead = sender.Receive(buffer);
-				L05Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
+				datum = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
-			value = L05Val;
+			value = datum;
 		}
 
 		public void GetTriggerTimeSeries(int channel, ref float[] psaTimes, ref float[] psaData)
@@ -1766,44 +1766,44 @@ namespace SPAxnCOMwrapDT
 		// PEAK HOLD TRACKING DATA
 		public void GetPeakHoldFrequency(int channel_ext, out float freq)
 		{
-			float L25Freq = 0;
-			if (analyzer != null) analyzer.GetPeakHoldFrequency(channel_ext, out L25Freq);
+			float f = 0;
+			if (analyzer != null) analyzer.GetPeakHoldFrequency(channel_ext, out f);
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakHoldFrequency {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				L25Freq = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
+				f = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
-			freq = L25Freq;
+			freq = f;
 		}
 
 		public void GetPeakHoldAmplitude(int channel_ext, out float amplitude)
 		{
-			float L25Val = 0;
-			if (analyzer != null) analyzer.GetPeakHoldAmplitude(channel_ext, out L25Val);
+			float amp = 0;
+			if (analyzer != null) analyzer.GetPeakHoldAmplitude(channel_ext, out amp);
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakHoldAmplitude {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				L25Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
+				amp = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
-			amplitude = L25Val;
+			amplitude = amp;
 		}
 
 		public void GetPeakHoldTotalPower(int channel_ext, int weighting, out float power)
 		{
-			float L25Val = 0;
-			if (analyzer != null) analyzer.GetPeakHoldTotalPower(channel_ext, weighting, out L25Val);
+			float pow = 0;
+			if (analyzer != null) analyzer.GetPeakHoldTotalPower(channel_ext, weighting, out pow);
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetPeakHoldTotalPower {0},{1}", channel_ext, weighting));
 				int nRead = sender.Receive(buffer);
-				L25Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
+				pow = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
-			power = L25Val;
+			power = pow;
 		}
 
 		//--------------
@@ -1811,16 +1811,16 @@ namespace SPAxnCOMwrapDT
 		//--------------
 		public void GetCSEL(int channel_ext, out float csel)
 		{
-			float L24Val = 0;
-			if (analyzer != null) analyzer.GetCSEL(channel_ext, out L24Val);
+			float cselval = 0;
+			if (analyzer != null) analyzer.GetCSEL(channel_ext, out cselval);
 			else if (sender != null)
 			{
 				byte[] buffer = new byte[1024];
 				SendCall(String.Format("GetCSEL {0}", channel_ext));
 				int nRead = sender.Receive(buffer);
-				L24Val = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
+				cselval = float.Parse(Encoding.ASCII.GetString(buffer, 0, nRead), CultureInfo.InvariantCulture);
 			}
-			csel = L24Val;
+			csel = cselval;
 		}
 		public void ResetCSEL()
 		{
