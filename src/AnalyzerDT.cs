@@ -52,12 +52,12 @@ namespace SPAxnCOMwrapDT
 		// Default initialization is to write the error log file
 		public void Init()
 		{
-			// The value 2 is cast to LogLevel. The same number is also passed on to the server in
-			// the Init call, so both sides log at the same level.
-			int logLevel = 2;
+			// The logger takes the level as LogLevel. The same number is also passed on to the
+			// server in the Init call, so both sides log at the same level.
+			int logLevel = (int)LogLevel.Info;
 			String folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-			String libFolder = System.IO.Path.Combine(folder, @"SpectraPLUS_DT\Log");
-			String errorFilename = System.IO.Path.Combine(libFolder, @"COM_API_ErrorLog.txt");
+			String logFolder = Path.Combine(folder, @"SpectraPLUS_DT\Log");
+			String errorFilename = Path.Combine(logFolder, @"COM_API_ErrorLog.txt");
 
 			// The logger is created before any other step, so the failures below can still be
 			// written to the error log.
@@ -75,7 +75,7 @@ namespace SPAxnCOMwrapDT
 					// It just redirects to use the desired CLSID for SpectraPLUS_DT:
 					analyzer = (SpectraPLUS_DTAutomationLib.ISpectraPLUS_DT)
 					Activator.CreateInstance(
-					System.Type.GetTypeFromCLSID(new Guid("E361B520-0C66-4D6C-8530-D576089E09D6")));
+					Type.GetTypeFromCLSID(new Guid("E361B520-0C66-4D6C-8530-D576089E09D6")));
 					if (logger != null) logger.Info("Created SpectraPLUS_DTClass object");
 				}
 			}
@@ -98,7 +98,7 @@ namespace SPAxnCOMwrapDT
 					// port is passed to the server on its command line, so both sides agree on the
 					// port without any other exchange. Another program could still claim the port
 					// between this check and the server binding to it.
-					int port = 11000;
+					int port;
 					for (port = 11000; port < 11100; ++port)
 						if (IsPortAvailable(port))
 							break;
@@ -108,10 +108,10 @@ namespace SPAxnCOMwrapDT
 					// The server exe is expected in the same folder as this DLL, and that folder
 					// is found through this class's own COM registration, whose CodeBase is a file URI.
 					string progLocation = new Uri((string)regKey.GetValue("CodeBase")).LocalPath;
-					if (logger != null) logger.Error(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(progLocation), "SPAxnCOMservDT.exe"), "");
+					if (logger != null) logger.Error(Path.Combine(Path.GetDirectoryName(progLocation), "SPAxnCOMservDT.exe"), "");
 					// start local process to host  SPAxnCOMservDT server
 					hostProcess = Process.Start(
-						System.IO.Path.Combine(System.IO.Path.GetDirectoryName(progLocation), "SPAxnCOMservDT.exe"),
+						Path.Combine(Path.GetDirectoryName(progLocation), "SPAxnCOMservDT.exe"),
 						String.Format("{0}", port));
 					// Gives the server time to start listening before the connect below. If it is
 					// not ready yet, Connect throws, the catch below clears sender, and the
